@@ -70,6 +70,13 @@ namespace EPiServer.Core
         IEnumerable<CultureInfo> ExistingLanguages { get; }
     }
 
+    public interface IVersionable
+    {
+        VersionStatus Status { get; }
+
+        DateTime? StopPublish { get; }
+    }
+
     public enum VersionStatus
     {
         CheckedOut,
@@ -85,7 +92,7 @@ namespace EPiServer.Core
     /// Base of the stored content. ContentLink's WorkID is the latest version's number, so an item
     /// with WorkID 3 has versions 1 to 3.
     /// </summary>
-    public abstract class ContentData : IContent, ILocalizable
+    public abstract class ContentData : IContent, ILocalizable, IVersionable
     {
         public ContentReference ContentLink { get; set; }
 

@@ -91,7 +91,7 @@ namespace Raltario.AdminTools.ContentUsage.Tests
             Assert.Equal("Item 10", row.Name);
             Assert.Equal("/EPiServer/CMS/?language=en&id=10", row.EditUrl);
             Assert.Equal(new[] { "<a target='_blank' href='/EPiServer/CMS/?language=en&id=10'>en</a>", "<a target='_blank' href='/EPiServer/CMS/?language=sv&id=10'>sv</a>" }, row.Languages);
-            Assert.Equal("", row.ContentStatus);
+            Assert.Equal("Published", row.ContentStatus);
             Assert.Equal(new[] { "Item 5 en /EPiServer/CMS/?language=en&id=5", "Item 5 sv /EPiServer/CMS/?language=sv&id=5" },
                 row.ReferencesInfo.Select(r => $"{r.Name} {r.Languages.Single()} {r.EditUrl}"));
         }

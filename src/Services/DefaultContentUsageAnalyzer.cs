@@ -217,9 +217,9 @@ namespace Raltario.AdminTools.ContentUsage.Services
             var result = new List<string>();
             try
             {
-                // Loading as PageData throws TypeMismatchException for content that is not a page;
-                // the first catch logs it before anything is added, so the status is empty.
-                var reference = _contentLoader.Get<PageData>(content.ContentLink);
+                // Pages, blocks and media all carry their version status and stop date through
+                // IVersionable, so the status is built for every content type the tool lists.
+                var reference = _contentLoader.Get<IContent>(content.ContentLink) as IVersionable;
                 result.Add(reference.Status.ToString());
 
                 // StopPublish is nullable; with no stop date the lifted comparison is false, so
