@@ -9,6 +9,7 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web.Mvc;
+using System.Web.UI.WebControls;
 using EPiServer.DataAbstraction;
 using EPiServer.Logging;
 using EPiServer.PlugIn;
@@ -79,12 +80,12 @@ namespace Raltario.AdminTools.ContentUsage.Controllers
 
             // ListItem(name) sets both text and value to the type name, and SelectList shows items
             // through ToString, so the posted value is the name the analyzer loads by.
-            viewModel.PageContentTypeOptions = new System.Web.Mvc.SelectList(_contentUsageAnalyzer.GetAvailablePageTypes().Select(p => new System.Web.UI.WebControls.ListItem(p.Name)));
-            viewModel.BlockContentTypeOptions = new System.Web.Mvc.SelectList(_contentUsageAnalyzer.GetAvailableBlockTypes().Select(p => new System.Web.UI.WebControls.ListItem(p.Name)));
-            viewModel.MediaTypeOptions = new System.Web.Mvc.SelectList(_contentUsageAnalyzer.GetAvailableMediaTypes().Select(p => new System.Web.UI.WebControls.ListItem(p.Name)));
+            viewModel.PageContentTypeOptions = new SelectList(_contentUsageAnalyzer.GetAvailablePageTypes().Select(p => new ListItem(p.Name)));
+            viewModel.BlockContentTypeOptions = new SelectList(_contentUsageAnalyzer.GetAvailableBlockTypes().Select(p => new ListItem(p.Name)));
+            viewModel.MediaTypeOptions = new SelectList(_contentUsageAnalyzer.GetAvailableMediaTypes().Select(p => new ListItem(p.Name)));
             // Lists only enabled languages, shown as name plus ID with the ID as value; that ID is
             // compared with each usage row's trimmed language branch.
-            viewModel.LanguageOptions = _languageBranchRepository.ListEnabled().Select(x => new System.Web.UI.WebControls.ListItem($"{x.Name} [{x.LanguageID}]", x.LanguageID));
+            viewModel.LanguageOptions = _languageBranchRepository.ListEnabled().Select(x => new ListItem($"{x.Name} [{x.LanguageID}]", x.LanguageID));
 
             return viewModel;
         }
