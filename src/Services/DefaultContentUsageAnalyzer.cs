@@ -219,12 +219,12 @@ namespace Raltario.AdminTools.ContentUsage.Services
             {
                 // Pages, blocks and media all carry their version status and stop date through
                 // IVersionable, so the status is built for every content type the tool lists.
-                var reference = _contentLoader.Get<IContent>(content.ContentLink) as IVersionable;
-                result.Add(reference.Status.ToString());
+                var versionable = _contentLoader.Get<IContent>(content.ContentLink) as IVersionable;
+                result.Add(versionable.Status.ToString());
 
                 // StopPublish is nullable; with no stop date the lifted comparison is false, so
                 // only a stop time now or in the past adds Expired.
-                if (reference?.StopPublish <= DateTime.Now)
+                if (versionable?.StopPublish <= DateTime.Now)
                     result.Add("Expired");
 
                 // Walks every descendant of the trash for each item checked.
@@ -238,7 +238,7 @@ namespace Raltario.AdminTools.ContentUsage.Services
                 // skips this part; an External link, for example, adds "Shortcut Type - External".
                 var shortcutType = content.Property["PageShortcutType"] as PropertyLinkType;
                 if (shortcutType != null && shortcutType.Link != LinkType.None)
-                    result.Add($"Shortcut Type - {shortcutType.Link.ToString()}");
+                    result.Add($"Shortcut Type - {shortcutType.Link}");
             }
             catch (TypeMismatchException tx)
             {
